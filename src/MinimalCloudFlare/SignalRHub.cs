@@ -1,0 +1,34 @@
+namespace OBDAVIO.ECRT_MAS.TRAY_APP
+{
+    using Microsoft.AspNet.SignalR.Hubs;
+    /// <summary>
+    /// Classe que implementa o Hub, e as funções que serão executadas pela comunicação com o Javascript
+    /// </summary>
+
+    [HubName("TrayHub")]
+    public class TrayHub : Microsoft.AspNet.SignalR.Hub<ITrayClient>
+    {
+        /// <summary>
+        /// script que valida a conexão enviada pelo Javascript
+        /// </summary>
+        public void Version()
+        {
+
+        }
+        /// <summary>
+        /// Script que inicia a assinatura
+        /// </summary>
+        /// <param name="idTransmissao"></param>
+        /// <param name="callback"></param>
+        /// <param name="assinadores"></param>
+        public void SignXML(string idTransmissao, string callback, string assinadores)
+        {
+            Andamento andamento = new Andamento();
+            andamento.Show();
+            andamento.IniciarAssinatura(idTransmissao, callback,assinadores);
+        
+        
+    }
+        
+    }
+}

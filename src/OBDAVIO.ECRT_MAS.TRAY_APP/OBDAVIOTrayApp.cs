@@ -1,0 +1,136 @@
+namespace OBDAVIO.ECRT_MAS.TRAY_APP
+{
+    using Microsoft.Owin.Hosting;
+    using System;
+    using System.Drawing;
+    using System.Net.NetworkInformation;
+    using System.Windows.Forms;
+
+    /// <summary>
+    /// Classe pricipal, que inicia a aplicação
+    /// </summary>
+    public class OBDAVIOTrayApp : ApplicationContext
+    {
+        private NotifyIcon trayIcon;
+        private IDisposable m_SignalRHub;
+
+        private string URL = "http://localhost:8080/TrayHub/";
+
+        /// <summary>
+        /// metódo principal da classe
+        /// </summary>
+        public OBDAVIOTrayApp()
+        {
+            Application.ApplicationExit += new EventHandler(this.OnApplicationExit);
+
+            trayIcon = new NotifyIcon()
+            {
+                Icon = System.Drawing.Icon.FromHandle((new System.Drawing.Bitmap(OBDAVIO.ECRT_MAS.TRAY_APP.Properties.Resources.Icon)).GetHicon()),
+                Text = "Assinador do XML na transmissão do ato eletrônico (E-Cartório)",
+                Visible = true,
+            };
+
+            if (CheckAvailableServerPort(9685))
+            {
+                URL = "http://localhost:9685/TrayHub/";
+            }
+            else if (CheckAvailableServerPort(8080))
+            { 
+                URL = "http://localhost:8080/TrayHub/";
+            }
+            else if (CheckAvailableServerPort(4578))
+            {
+                URL = "http://localhost:4578/TrayHub/";
+            }
+            else if (CheckAvailableServerPort(3625))
+            {
+                URL = "http://localhost:3625/TrayHub/";
+            }
+            LigarServidor();
+
+        }
+        /// <summary>
+        /// metódo que liga a a chamda para o servidor 
+        /// </summary>
+        private void LigarServidor()
+        {
+            AtualizarMenuContexto();
+            try
+            {
+                m_SignalRHub = WebApp.Start<Startup>(URL);
+            }
+            catch (Exception)
+            {
+
+            }
+        }
+
+
+        /// <summary>
+        /// Metódo que verifica se a porta está disponibilizada para uso
+        /// </summary>
+        /// <param name="port"></param>
+        /// <returns></returns>
+        private bool CheckAvailableServerPort(int port)
+        {
+            bool isAvailable = true;
+
+            // Evaluate current system tcp listeners. This is the same information provided
+            // by the netstat command line application, just in .Net strongly-typed object
+            // form.  We will look through the list, and if the port we would like to use
+            // is occupied, we will set isAvailable to false.
+            IPGlobalProperties ipGlobalProperties = IPGlobalProperties.GetIPGlobalProperties();
+            foreach (var item in ipGlobalProperties.GetActiveTcpListeners())
+            {
+                if (item.Port == port)
+                {
+                    isAvailable = false;
+                    break;
+                }
+            }
+
+           string.Format("Port {0} available = {1}", port, isAvailable);
+
+            return isAvailable;
+        }
+        /// <summary>
+        /// metódo que atualiza o menu de contexto do Windows
+        /// </summary>
+        private void AtualizarMenuContexto()
+        {
+           
+            trayIcon.ContextMenu = new ContextMenu(new MenuItem[] {
+                new MenuItem(   "Porta " + new Uri(this.URL).Port.ToString(), new EventHandler(this.DoNothing)),
+                new MenuItem(   "Versão 2.1", new EventHandler(this.DoNothing)),
+                new MenuItem(   "Sair", new EventHandler(this.Exit))             
+            });
+
+        }
+        /// <summary>
+        /// para diferenciar as operações no menu de contexto
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="e"></param>
+        private void DoNothing(object sender, EventArgs e)
+        {
+            
+        }
+        /// <summary>
+        /// metódo que faz sair da aplicação
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="e"></param>
+        private void Exit(object sender, EventArgs e)
+        {
+            trayIcon.Visible = false;
+            Application.Exit();
+        }
+
+        private void OnApplicationExit(object o, EventArgs e)
+        {
+            m_SignalRHub?.Dispose();
+        }
+
+
+    }
+}
