@@ -1,4 +1,4 @@
-// Stand-in for Owin and SignalR's self-host (not served here): answers only hub calls, POST {url}signalr/send.
+// Stand-in for Owin and SignalR's self-host (not served here): it takes each request as a hub call, POST data={"H","M","A","I"}.
 namespace Owin
 {
     public interface IAppBuilder
