@@ -1,4 +1,4 @@
-// Stand-in for Owin and SignalR's self-host (not served here): it takes each request as a hub call, POST data={"H","M","A","I"}.
+// Stand-in for Owin and SignalR's self-host (not served here): each request is a hub call, POST data={"H","M","A","I"}.
 namespace Owin
 {
     public interface IAppBuilder

@@ -13,13 +13,13 @@ namespace OBDAVIO.ECRT_MAS.TRAY_APP.Tests
     public class TrayHubTests
     {
         /// <summary>
-        /// Liga o programa como Program, chama o TrayHub e sai como o Sair (um só teste: no Mono, Application.Exit só sai uma vez)
+        /// Liga o programa como Program, chama o TrayHub e sai como o Sair
         /// </summary>
         [Fact]
         public void LigaRespondeVersionAssinaXMLESai()
         {
             string pfx = "../../../Teste.pfx", ato = "\"42\",\"http://localhost:9686/ato/\",", url = null, xmlPostado = null;
-            foreach (string acao in new[] { "-add", "-importKey" })
+            foreach (var acao in new[] { "-add", "-importKey" })
                 System.Diagnostics.Process.Start("certmgr", acao + " -c -p teste My " + pfx).WaitForExit();
             var callback = new HttpListener();
             callback.Prefixes.Add("http://localhost:9686/ato/");
@@ -36,7 +36,7 @@ namespace OBDAVIO.ECRT_MAS.TRAY_APP.Tests
             var programa = new Thread(() =>
             {
                 var app = new OBDAVIOTrayApp();
-                url = (string)typeof(OBDAVIOTrayApp).GetField("URL", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(app);
+                url = (string)app.GetType().GetField("URL", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(app);
                 Application.Run(app);
             });
             programa.SetApartmentState(ApartmentState.STA);

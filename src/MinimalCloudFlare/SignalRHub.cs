@@ -8,6 +8,7 @@ namespace OBDAVIO.ECRT_MAS.TRAY_APP
     [HubName("TrayHub")]
     public class TrayHub : Microsoft.AspNet.SignalR.Hub<ITrayClient>
     {
+        internal static System.Threading.SynchronizationContext ContextoDaTela;
         /// <summary>
         /// script que valida a conexão enviada pelo Javascript
         /// </summary>
@@ -24,7 +25,7 @@ namespace OBDAVIO.ECRT_MAS.TRAY_APP
         public void SignXML(string idTransmissao, string callback, string assinadores)
         {
             Andamento andamento = new Andamento();
-            andamento.Show();
+            ContextoDaTela.Send(_ => andamento.Show(), null);
             andamento.IniciarAssinatura(idTransmissao, callback,assinadores);
         
         

@@ -16,7 +16,7 @@ namespace OBDAVIO.ECRT_MAS.TRAY_APP
               new HubConfiguration()
               {
                   EnableDetailedErrors = true,
-                  EnableJSONP = true
+                  EnableJSONP = false
               });
         }
     }

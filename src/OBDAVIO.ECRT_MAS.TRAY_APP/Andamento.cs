@@ -26,7 +26,7 @@ namespace OBDAVIO.ECRT_MAS.TRAY_APP
         /// </summary>
         public void IniciarAssinatura(string idTransmissao, string callback, string assinadores)
         {
-            Action<string> mostrarEtapa = texto => { etapa.Text = texto; Application.DoEvents(); };
+            Action<string> mostrarEtapa = texto => Invoke((Action)(() => etapa.Text = texto));
             try
             {
                 string url = callback + "?idTransmissao=" + Uri.EscapeDataString(idTransmissao);
@@ -56,7 +56,7 @@ namespace OBDAVIO.ECRT_MAS.TRAY_APP
             }
             finally
             {
-                Close();
+                Invoke((Action)Close);
             }
         }
     }

@@ -22,6 +22,7 @@ namespace OBDAVIO.ECRT_MAS.TRAY_APP
         public OBDAVIOTrayApp()
         {
             Application.ApplicationExit += new EventHandler(this.OnApplicationExit);
+            TrayHub.ContextoDaTela = new WindowsFormsSynchronizationContext();
 
             trayIcon = new NotifyIcon()
             {

@@ -1,7 +1,5 @@
 namespace OBDAVIO.ECRT_MAS.TRAY_APP
 {
-    using System.Windows.Forms;
-
     /// <summary>
     /// Início do programa
     /// </summary>
@@ -10,7 +8,7 @@ namespace OBDAVIO.ECRT_MAS.TRAY_APP
         [System.STAThread]
         static void Main()
         {
-            Application.Run(new OBDAVIOTrayApp());
+            System.Windows.Forms.Application.Run(new OBDAVIOTrayApp());
         }
     }
 }

@@ -5,6 +5,6 @@ namespace OBDAVIO.ECRT_MAS.TRAY_APP.Properties
     /// </summary>
     internal static class Resources
     {
-        internal static System.Drawing.Bitmap Icon => new System.Drawing.Bitmap(typeof(Resources).Assembly.GetManifestResourceStream("OBDAVIO.ECRT_MAS.TRAY_APP.Properties.Icon.png"));
+        internal static System.Drawing.Bitmap Icon => new System.Drawing.Bitmap(typeof(Resources), "Icon.png");
     }
 }
