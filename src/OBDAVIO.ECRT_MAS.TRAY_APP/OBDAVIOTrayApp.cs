@@ -21,12 +21,12 @@ namespace OBDAVIO.ECRT_MAS.TRAY_APP
         /// </summary>
         public OBDAVIOTrayApp()
         {
-            Application.ApplicationExit += new EventHandler(this.OnApplicationExit);
+            Application.ApplicationExit += this.OnApplicationExit;
             TrayHub.ContextoDaTela = new WindowsFormsSynchronizationContext();
 
             trayIcon = new NotifyIcon()
             {
-                Icon = System.Drawing.Icon.FromHandle((new System.Drawing.Bitmap(OBDAVIO.ECRT_MAS.TRAY_APP.Properties.Resources.Icon)).GetHicon()),
+                Icon = Icon.FromHandle(Properties.Resources.Icon.GetHicon()),
                 Text = "Assinador do XML na transmissão do ato eletrônico (E-Cartório)",
                 Visible = true,
             };
@@ -90,8 +90,6 @@ namespace OBDAVIO.ECRT_MAS.TRAY_APP
                 }
             }
 
-           string.Format("Port {0} available = {1}", port, isAvailable);
-
             return isAvailable;
         }
         /// <summary>
@@ -101,9 +99,9 @@ namespace OBDAVIO.ECRT_MAS.TRAY_APP
         {
            
             trayIcon.ContextMenu = new ContextMenu(new MenuItem[] {
-                new MenuItem(   "Porta " + new Uri(this.URL).Port.ToString(), new EventHandler(this.DoNothing)),
-                new MenuItem(   "Versão 2.1", new EventHandler(this.DoNothing)),
-                new MenuItem(   "Sair", new EventHandler(this.Exit))             
+                new MenuItem(   "Porta " + new Uri(this.URL).Port.ToString(), this.DoNothing),
+                new MenuItem(   "Versão 2.1", this.DoNothing),
+                new MenuItem(   "Sair", this.Exit)             
             });
 
         }
